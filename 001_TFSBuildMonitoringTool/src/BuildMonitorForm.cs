@@ -34,7 +34,8 @@ namespace TFSBuildMonitoringTool
 
         /// <summary>
         /// Adds a tab whose read-only grid is filled from getData when the window opens, and again every
-        /// timeIntervalInSecond seconds where autoUpdate is true.
+        /// timeIntervalInSecond seconds where autoUpdate is true. A failed fill empties the grid and shows
+        /// the error in the tab's title.
         /// </summary>
         private void AddTab(string title, bool autoUpdate, int timeIntervalInSecond, Func<object> getData)
         {
@@ -43,7 +44,19 @@ namespace TFSBuildMonitoringTool
             tab.Controls.Add(grid);
             _tabs.TabPages.Add(tab);
 
-            EventHandler fill = (sender, e) => grid.DataSource = getData();
+            EventHandler fill = (sender, e) =>
+            {
+                try
+                {
+                    grid.DataSource = getData();
+                    tab.Text = title;
+                }
+                catch (Exception ex)
+                {
+                    grid.DataSource = null;
+                    tab.Text = title + " - failed: " + ex.Message;
+                }
+            };
             Load += fill;
             if (autoUpdate)
             {

@@ -54,7 +54,7 @@ namespace TFSBuild
         /// <summary>
         /// Returns one table of builds on agents whose name starts with agentName, started on or
         /// after sinceDate, ordered by start time. An empty or null controllerName means all
-        /// controllers. Any exception is swallowed and the partly filled DataSet is returned.
+        /// controllers. An exception from the query or listing is passed on to the caller.
         /// </summary>
         public DataSet BuildsOnAgent(DateTime sinceDate, string agentName, string controllerName)
         {
@@ -82,11 +82,9 @@ namespace TFSBuild
 
                     if (!string.IsNullOrEmpty(controllerName))
                     {
-                        // Runs before the null checks below, so a build with no controller throws
-                        // here when a controller filter is given; the outer catch then returns the
-                        // rows gathered so far. The comparison ignores case by upper-casing both
-                        // names.
-                        if (build.BuildController.Name.ToUpper() != controllerName.ToUpper())
+                        // A build with no controller does not match a controller filter. The
+                        // comparison ignores case by upper-casing both names.
+                        if (build.BuildController == null || build.BuildController.Name.ToUpper() != controllerName.ToUpper())
                         {
                             continue;
                         }
@@ -98,10 +96,9 @@ namespace TFSBuild
                                 if (build.RequestedFor != null)
                                     if (build.TeamProject != null)
                                     {
-                                        // For a build that has not finished, FinishTime is earlier
-                                        // than StartTime, so this span and the rounded minutes can
-                                        // be negative; Math.Round keeps three decimals, e.g.
-                                        // 12.34567 becomes 12.346.
+                                        // A build that has not finished has no Ran-Minutes;
+                                        // Math.Round keeps three decimals, e.g. 12.34567 becomes
+                                        // 12.346.
                                         var ts = build.FinishTime - build.StartTime;
                                         var totalMinutes = ts.TotalMinutes;
                                         dtBuildDetails.Rows.Add(i, build.StartTime, build.TeamProject, buildAgentName,
@@ -109,7 +106,7 @@ namespace TFSBuild
                                                                 build.BuildDefinition.Name,
                                                                 build.BuildController.Name,
                                                                 build.Reason, build.FinishTime,
-                                                                Math.Round(totalMinutes, 3));
+                                                                build.BuildFinished ? (object)Math.Round(totalMinutes, 3) : DBNull.Value);
                                     }
                     // The serial number advances even for builds skipped by the null checks, so
                     // "Sl No" can have gaps; builds skipped by the controller filter do not
@@ -119,7 +116,7 @@ namespace TFSBuild
             }
             catch (Exception)
             {
-                
+                throw;
             }
             return dsBuilds;
         }
@@ -269,10 +266,11 @@ namespace TFSBuild
 
                         // Run Date is passed as a formatted string into a DateTime column, so the
                         // DataTable converts it back; FinishTime and Ran-Minutes are left empty
-                        // for these rows.
+                        // for these rows, as are Build Definition and Build Controller where the
+                        // build has none.
                         dtBuildDetails.Rows.Add(i, b.StartTime.ToString("yyyy.MM.dd HH:mm:ss"), b.TeamProject,
                                                 buildAgentName, b.RequestedFor,
-                                                b.Status, b.BuildNumber, b.BuildDefinition.Name, b.BuildController.Name,
+                                                b.Status, b.BuildNumber, b.BuildDefinition?.Name, b.BuildController?.Name,
                                                 b.Reason);
                         i++;
                     }
@@ -280,7 +278,7 @@ namespace TFSBuild
             }
             catch (Exception)
             {
-
+                throw;
             }
             return dsBuilds;
         }
@@ -304,9 +302,8 @@ namespace TFSBuild
                 }
                 newBuild.DefaultDropLocation = build.DefaultDropLocation;
                 newBuild.Description = build.Description;
-                // Takes the third process template returned for the "ALM" team project; this
-                // throws if fewer than three exist.
-                newBuild.Process = _buildServer.QueryProcessTemplates("ALM")[2];
+                // The copy runs the source definition's process template.
+                newBuild.Process = build.Process;
                 newBuild.ProcessParameters = build.ProcessParameters;
                 // The copy is saved disabled so it does not run until enabled by hand.
                 newBuild.Enabled = false;

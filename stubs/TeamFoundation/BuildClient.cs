@@ -14,7 +14,6 @@ namespace Microsoft.TeamFoundation.Build.Client
         IBuildQueryResult QueryBuilds(IBuildDetailSpec buildDetailSpec);
         IBuildDefinition[] QueryBuildDefinitions(string teamProject);
         IBuildDefinition CreateBuildDefinition(string teamProject);
-        IProcessTemplate[] QueryProcessTemplates(string teamProject);
         IBuildController[] QueryBuildControllers();
     }
 

@@ -52,6 +52,7 @@ namespace Microsoft.TeamFoundation.Client
                         BuildController = _controllers.First(c => c.Name == (string)definitionData.Attribute("Controller")),
                         DefaultDropLocation = (string)definitionData.Attribute("DropLocation"),
                         Description = (string)definitionData.Attribute("Description"),
+                        Process = _processTemplates[teamProject].Cast<StandInProcessTemplate>().FirstOrDefault(t => t.ServerPath == (string)definitionData.Attribute("Process")),
                         ProcessParameters = (string)definitionData.Attribute("ProcessParameters"),
                         Enabled = true
                     };
@@ -70,7 +71,8 @@ namespace Microsoft.TeamFoundation.Client
                     {
                         TeamProject = teamProject,
                         BuildDefinition = definition,
-                        BuildController = definition.BuildController,
+                        // Controller="" names no controller: the build's controller is gone.
+                        BuildController = _controllers.FirstOrDefault(c => c.Name == ((string)buildData.Attribute("Controller") ?? definition.BuildController.Name)),
                         BuildNumber = (string)buildData.Attribute("Number"),
                         RequestedFor = (string)buildData.Attribute("RequestedFor"),
                         Status = Parse<BuildStatus>(buildData.Attribute("Status")),
@@ -146,11 +148,6 @@ namespace Microsoft.TeamFoundation.Client
         public IBuildDefinition CreateBuildDefinition(string teamProject)
         {
             return new StandInBuildDefinition(_definitions, teamProject);
-        }
-
-        public IProcessTemplate[] QueryProcessTemplates(string teamProject)
-        {
-            return _processTemplates[teamProject].ToArray();
         }
 
         public IBuildController[] QueryBuildControllers()

@@ -50,8 +50,18 @@ namespace TFSBuildMonitoringTool.Tests
         {
             var builds = NewBuild().RunningBuilds();
 
-            Assert.Equal(new[] { "ALM.CI_3", "Payments.CI_2" }, Column(builds, "Build Number"));
-            Assert.Equal(new[] { "BuildAgent1", "--- waiting ---" }, Column(builds, "Agent"));
+            Assert.Equal(new[] { "ALM.CI_3", "ALM.Nightly_2", "Payments.CI_2" }, Column(builds, "Build Number"));
+            Assert.Equal(new[] { "BuildAgent1", "BuildAgent2", "--- waiting ---" }, Column(builds, "Agent"));
+            Assert.Equal(new[] { "ControllerA", "", "ControllerB" }, Column(builds, "Build Controller"));
+        }
+
+        [Fact]
+        public void BuildsOnAgentAndRunningBuilds_PassOnAFailedQuery()
+        {
+            var build = new Build();
+
+            Assert.ThrowsAny<Exception>(() => build.BuildsOnAgent(DateTime.Today, "", ""));
+            Assert.ThrowsAny<Exception>(() => build.RunningBuilds());
         }
 
         [Fact]
@@ -71,7 +81,7 @@ namespace TFSBuildMonitoringTool.Tests
             Assert.Equal(source.DefaultDropLocation, copy.DefaultDropLocation);
             Assert.Equal(source.Description, copy.Description);
             Assert.Equal(source.ProcessParameters, copy.ProcessParameters);
-            Assert.Same(_buildServer.QueryProcessTemplates("ALM")[2], copy.Process);
+            Assert.Same(source.Process, copy.Process);
         }
 
         [Fact]
