@@ -18,7 +18,6 @@ namespace Microsoft.TeamFoundation.Client
     internal class StandInCollection : ICommonStructureService, IBuildServer
     {
         private readonly List<string> _projects = new List<string>();
-        private readonly Dictionary<string, IProcessTemplate[]> _processTemplates = new Dictionary<string, IProcessTemplate[]>();
         private readonly List<StandInBuildDefinition> _definitions = new List<StandInBuildDefinition>();
         private readonly List<StandInBuildDetail> _builds = new List<StandInBuildDetail>();
         private readonly IBuildController[] _controllers;
@@ -40,9 +39,6 @@ namespace Microsoft.TeamFoundation.Client
             {
                 var teamProject = (string)project.Attribute("Name");
                 _projects.Add(teamProject);
-                _processTemplates[teamProject] = project.Elements("ProcessTemplate")
-                    .Select(template => new StandInProcessTemplate { ServerPath = (string)template.Attribute("ServerPath") })
-                    .ToArray<IProcessTemplate>();
 
                 foreach (var definitionData in project.Elements("Definition"))
                 {
@@ -52,7 +48,7 @@ namespace Microsoft.TeamFoundation.Client
                         BuildController = _controllers.First(c => c.Name == (string)definitionData.Attribute("Controller")),
                         DefaultDropLocation = (string)definitionData.Attribute("DropLocation"),
                         Description = (string)definitionData.Attribute("Description"),
-                        Process = _processTemplates[teamProject].Cast<StandInProcessTemplate>().FirstOrDefault(t => t.ServerPath == (string)definitionData.Attribute("Process")),
+                        Process = definitionData.Attribute("Process") != null ? new StandInProcessTemplate { ServerPath = (string)definitionData.Attribute("Process") } : null,
                         ProcessParameters = (string)definitionData.Attribute("ProcessParameters"),
                         Enabled = true
                     };
@@ -72,7 +68,7 @@ namespace Microsoft.TeamFoundation.Client
                         TeamProject = teamProject,
                         BuildDefinition = definition,
                         // Controller="" names no controller: the build's controller is gone.
-                        BuildController = _controllers.FirstOrDefault(c => c.Name == ((string)buildData.Attribute("Controller") ?? definition.BuildController.Name)),
+                        BuildController = (string)buildData.Attribute("Controller") == "" ? null : definition.BuildController,
                         BuildNumber = (string)buildData.Attribute("Number"),
                         RequestedFor = (string)buildData.Attribute("RequestedFor"),
                         Status = Parse<BuildStatus>(buildData.Attribute("Status")),
