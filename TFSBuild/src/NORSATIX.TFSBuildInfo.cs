@@ -184,9 +184,9 @@ namespace TFSBuild
                     }
                 }
 
-                IOrderedEnumerable<IBuildDetail> orderedAllBuild = from build1 in allBuild
-                                                                   orderby build1.StartTime
-                                                                   select build1;
+                IOrderedEnumerable<IBuildDetail> orderedAllBuild = from buildDetail in allBuild
+                                                                   orderby buildDetail.StartTime
+                                                                   select buildDetail;
 
                 var orderBuildsByStartTime = new ReadOnlyCollection<IBuildDetail>(orderedAllBuild.ToArray());
                 return orderBuildsByStartTime;

@@ -129,9 +129,9 @@ namespace TFSBuildMonitoringTool
                                 string xmlDataTfsToolControllersToUpdate = xmldataset.Tables[table].Rows[0][0].ToString();
                                 char[] charArrayTfsToolControllersToUpdate = new char[] { ',' };
                                 string[] tfsToolControllersToUpdate = xmlDataTfsToolControllersToUpdate.Split(charArrayTfsToolControllersToUpdate);
-                                foreach (String tfsToolControllersToUpdateAbc in tfsToolControllersToUpdate)
+                                foreach (String tfsToolControllerToUpdate in tfsToolControllersToUpdate)
                                 {
-                                    TfsMonitorToolControllersToUpdate.Add(tfsToolControllersToUpdateAbc.Trim());
+                                    TfsMonitorToolControllersToUpdate.Add(tfsToolControllerToUpdate.Trim());
                                 }
 
                                 break;
