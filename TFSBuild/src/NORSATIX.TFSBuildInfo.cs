@@ -99,14 +99,12 @@ namespace TFSBuild
                                         // A build that has not finished has no Ran-Minutes;
                                         // Math.Round keeps three decimals, e.g. 12.34567 becomes
                                         // 12.346.
-                                        var ts = build.FinishTime - build.StartTime;
-                                        var totalMinutes = ts.TotalMinutes;
                                         dtBuildDetails.Rows.Add(i, build.StartTime, build.TeamProject, buildAgentName,
                                                                 build.RequestedFor, build.Status, build.BuildNumber,
                                                                 build.BuildDefinition.Name,
                                                                 build.BuildController.Name,
                                                                 build.Reason, build.FinishTime,
-                                                                build.BuildFinished ? (object)Math.Round(totalMinutes, 3) : DBNull.Value);
+                                                                build.BuildFinished ? (object)Math.Round((build.FinishTime - build.StartTime).TotalMinutes, 3) : DBNull.Value);
                                     }
                     // The serial number advances even for builds skipped by the null checks, so
                     // "Sl No" can have gaps; builds skipped by the controller filter do not
@@ -188,8 +186,7 @@ namespace TFSBuild
                                                                    orderby buildDetail.StartTime
                                                                    select buildDetail;
 
-                var orderBuildsByStartTime = new ReadOnlyCollection<IBuildDetail>(orderedAllBuild.ToArray());
-                return orderBuildsByStartTime;
+                return new ReadOnlyCollection<IBuildDetail>(orderedAllBuild.ToArray());
             }
             catch(Exception ex)
             {
@@ -321,15 +318,11 @@ namespace TFSBuild
         public List<string> GetBuildControllersName()
         {
             var listOfBuildControllerNames = new List<string>();
-            // This list is filled but never returned; only the names leave the method.
-            var buildControllerStatus = new List<BuildControllerAndAgentNamesStatus>();
             // _buildController is only set through BuildBuildController; if it was never set, this
             // loop and the ones below throw.
             foreach (var buildController in _buildController)
             {
                 listOfBuildControllerNames.Add(buildController.Name);
-                buildControllerStatus.Add(new BuildControllerAndAgentNamesStatus
-                    { Name = buildController.Name.ToString(), Status = buildController.Enabled });
             }
             return listOfBuildControllerNames;
         }
@@ -354,7 +347,7 @@ namespace TFSBuild
             foreach (var buildController in _buildController)
             {
                 buildControllerStatus.Add(new BuildControllerAndAgentNamesStatus
-                    { Name = buildController.Name.ToString(), Status = buildController.Enabled });
+                    { Name = buildController.Name, Status = buildController.Enabled });
             }
             return buildControllerStatus;
         }
@@ -368,7 +361,7 @@ namespace TFSBuild
                 foreach (var buildAgent in buildController.Agents)
                 {
                     buildControllerStatus.Add(new BuildControllerAndAgentNamesStatus
-                        { Name = buildAgent.Name.ToString(), Status = buildAgent.Enabled });
+                        { Name = buildAgent.Name, Status = buildAgent.Enabled });
                 }
             }
             return buildControllerStatus;
