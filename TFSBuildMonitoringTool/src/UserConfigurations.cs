@@ -110,14 +110,11 @@ namespace TFSBuildMonitoringTool
                                 // Clearing first makes a reload replace the list instead of adding
                                 // to it.
                                 BuildsStatus.Clear();
-                                string xmlDataBuildsStatus = xmldataset.Tables[table].Rows[0][0].ToString();
-                                char[] charArrayBuildsStatus = new char[] { ',' };
                                 // The value is split on commas and each entry is trimmed. For
                                 // example, "Failed, Succeeded" gives "Failed" and "Succeeded".
                                 // Empty entries are kept, so "Failed,,Succeeded" adds an empty
                                 // string between them.
-                                string[] buildsStatus = xmlDataBuildsStatus.Split(charArrayBuildsStatus);
-                                foreach (String buildState in buildsStatus)
+                                foreach (String buildState in xmldataset.Tables[table].Rows[0][0].ToString().Split(','))
                                 {
                                     BuildsStatus.Add(buildState.Trim());
                                 }
@@ -126,10 +123,7 @@ namespace TFSBuildMonitoringTool
                             case "TfsMonitorToolControllersToUpdate":
                                 // Same comma-separated format and clearing rule as BuildsStatus.
                                 TfsMonitorToolControllersToUpdate.Clear();
-                                string xmlDataTfsToolControllersToUpdate = xmldataset.Tables[table].Rows[0][0].ToString();
-                                char[] charArrayTfsToolControllersToUpdate = new char[] { ',' };
-                                string[] tfsToolControllersToUpdate = xmlDataTfsToolControllersToUpdate.Split(charArrayTfsToolControllersToUpdate);
-                                foreach (String tfsToolControllerToUpdate in tfsToolControllersToUpdate)
+                                foreach (String tfsToolControllerToUpdate in xmldataset.Tables[table].Rows[0][0].ToString().Split(','))
                                 {
                                     TfsMonitorToolControllersToUpdate.Add(tfsToolControllerToUpdate.Trim());
                                 }
@@ -139,10 +133,7 @@ namespace TFSBuildMonitoringTool
                                 // The table is named BuildReason, but it fills BuildsReason.
                                 // Values are comma-separated and are cleared before each load.
                                 BuildsReason.Clear();
-                                string xmlDataBuildsReason = xmldataset.Tables[table].Rows[0][0].ToString();
-                                char[] charArrayBuildsReason = new char[] { ',' };
-                                string[] buildsReason = xmlDataBuildsReason.Split(charArrayBuildsReason);
-                                foreach (String buildReasonState in buildsReason)
+                                foreach (String buildReasonState in xmldataset.Tables[table].Rows[0][0].ToString().Split(','))
                                 {
                                     BuildsReason.Add(buildReasonState.Trim());
                                 }
